@@ -18,11 +18,11 @@ public sealed class Player
     public StorageComponent package { get; } = new StorageComponent();
     public int inhandItemId { get; private set; }
     public int inhandItemCount { get; private set; }
-    public int inhandItemInc { get; private set; }
+    private int _inhandItemInc;
 
     public void SetHandItemId_Unsafe(int itemId) => inhandItemId = itemId;
     public void SetHandItemCount_Unsafe(int count) => inhandItemCount = count;
-    public void SetHandItemInc_Unsafe(int inc) => inhandItemInc = inc;
+    public void SetHandItemInc_Unsafe(int inc) => _inhandItemInc = inc;
 
     /// <summary>Puts the items into the package; returns how many went in.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
