@@ -65,8 +65,11 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             components.Add(c);
-            if (c is MonoBehaviour mb) MonoBehaviour.Live.Add(mb);
-            type.GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(c, null);
+            if (c is MonoBehaviour mb)
+            {
+                MonoBehaviour.Live.Add(mb);
+                mb.Call("Awake");
+            }
             return c;
         }
 
@@ -122,9 +125,13 @@ namespace UnityEngine
             foreach (var mb in Live.ToArray())
             {
                 if (mb.destroyed || !mb.enabled || !mb.gameObject.activeInHierarchy) continue;
-                mb.GetType().GetMethod("Update", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(mb, null);
+                mb.Call("Update");
             }
         }
+
+        /// <summary>Runs the behaviour's own method of that name, if it has one, as the engine does.</summary>
+        internal void Call(string method) =>
+            GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, null);
     }
 
     public class Transform : Component
