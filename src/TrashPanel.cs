@@ -237,8 +237,8 @@ internal sealed class TrashPanel : MonoBehaviour
                     float overlayRight = oc[2].x - 4f * s;
                     // The pivot x is 0, so the position is the panel's left edge and adding the
                     // full scaled width gives its right edge.
-                    float panelHalfW = _rt.rect.width * s;
-                    float panelRight = desired.x + panelHalfW;
+                    float panelWidth = _rt.rect.width * s;
+                    float panelRight = desired.x + panelWidth;
                     if (panelRight > overlayRight)
                     {
                         float shift = panelRight - overlayRight;
