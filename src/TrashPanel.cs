@@ -283,7 +283,7 @@ internal sealed class TrashPanel : MonoBehaviour
         var collapseRt = NewButton("Collapse", _content, "-", new Vector2(3f, -3f), new Vector2(20f, 20f),
             () => OnCollapseClicked(), body: false).transform.parent as RectTransform;
         // The label is a child of the button root, found from the returned Button's parent.
-        _collapseText = ((RectTransform)collapseRt).GetComponentInChildren<Text>(true);
+        _collapseText = collapseRt.GetComponentInChildren<Text>(true);
 
         // ---- header ----
         var title = NewText("Title", _content, "自动删除", 15, TextAnchor.MiddleLeft);
