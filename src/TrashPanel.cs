@@ -291,11 +291,11 @@ internal sealed class TrashPanel : MonoBehaviour
         SetRect(title.rectTransform, new Vector2(Pad + 19f, -5f), new Vector2(120f, 24f));
         title.color = TextMain;
 
-        var toggleRt = NewButton("Toggle", _content, "启用", new Vector2(149f, -6f), new Vector2(56f, 22f),
+        var toggleButton = NewButton("Toggle", _content, "启用", new Vector2(149f, -6f), new Vector2(56f, 22f),
             () => OnToggleClicked(), body: false);
         // NewButton returns the Button on its Fill child; the parent is the button root, so hiding
         // it also hides the border and label.
-        _toggleRoot = toggleRt.transform.parent.gameObject;
+        _toggleRoot = toggleButton.transform.parent.gameObject;
         _toggleText = _toggleRoot.GetComponentInChildren<Text>(true);
 
         // ---- grid slots -------------------------------------------------
