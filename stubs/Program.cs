@@ -212,12 +212,8 @@ public static class Host
         Handler<IPointerEnterHandler>(_hovered)?.OnPointerEnter(pointer);
     }
 
-    private static T Handler<T>(GameObject target) where T : class
-    {
-        for (var t = target == null ? null : target.transform; t is not null; t = t.parent)
-            if (t.GetComponent<T>() is T handler) return handler;
-        return null;
-    }
+    private static T Handler<T>(GameObject target) where T : class =>
+        target == null ? null : target.transform.GetComponentInParent<T>();
 
     private static void PrintBag()
     {
